@@ -67,7 +67,7 @@ namespace Membersystem
                 using (var document = new Document())
                 using (var writer = PdfWriter.GetInstance(document, fs))
                 {
-                    var htmlparser = new HTMLWorker(document);
+                    var htmlparser = new HtmlWorker(document);
                     document.Open();
                     htmlparser.StartDocument();
                     var para5 = new Paragraph("K19s Venner") {Font = {Size = 25}};
@@ -89,7 +89,7 @@ namespace Membersystem
                     info3.Alignment = Element.ALIGN_RIGHT;
                     info4.Alignment = Element.ALIGN_RIGHT;
 
-                    var hel = new Paragraph(new Chunk(new LineSeparator(0, 100, BaseColor.WHITE, Element.ALIGN_LEFT, 1f)));
+                    var hel = new Paragraph(new Chunk(new LineSeparator(0, 100, BaseColor.White, Element.ALIGN_LEFT, 1f)));
 
                     var para1 = new Paragraph("Faktura nummer: " + invoiceId);
                     var para2 = new Paragraph("Dato: " + DateTime.Today.ToShortDateString());
@@ -163,12 +163,7 @@ namespace Membersystem
                 var msg = new MailMessage("admin@friendsclub.example", email);
                 var client = new SmtpClient
                 {
-                    Port = 587,
-                    EnableSsl = true,
-                    DeliveryMethod = SmtpDeliveryMethod.Network,
-                    UseDefaultCredentials = false,
-                    Credentials = new NetworkCredential("admin@friendsclub.example", "SMTP_PASSWORD"),
-                    Host = "smtp.office365.com"
+                    DeliveryMethod = SmtpDeliveryMethod.Network
                 };
                 var file = new Attachment(filePath);
                 msg.Attachments.Add(file);

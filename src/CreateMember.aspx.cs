@@ -113,7 +113,7 @@ namespace Membersystem
         private void SendEmail(string email)
         {
             var filePdf = Server.MapPath("Velkommen-som-medlem-af-K19s-Venner-1.pdf");
-            var logoPath = Server.MapPath("Images/logo.png");
+            var logoPath = Server.MapPath("images/logo.png");
 
             try
             {
@@ -139,12 +139,7 @@ namespace Membersystem
                 var msg = new MailMessage("admin@friendsclub.example", email);
                 var client = new SmtpClient
                     {
-                        Port = 587,
-                        EnableSsl = true,
-                        DeliveryMethod = SmtpDeliveryMethod.Network,
-                        UseDefaultCredentials = false,
-                        Credentials = new NetworkCredential("admin@friendsclub.example", "SMTP_PASSWORD"),
-                        Host = "smtp.office365.com"
+                        DeliveryMethod = SmtpDeliveryMethod.Network
                     };
                 msg.Subject = "K19s Venner - Velkommen";
                 msg.IsBodyHtml = true;

@@ -10,7 +10,7 @@ namespace Membersystem
 {
     public class DAO
     {
-        private static string sqlString = "Data Source=sqlserver.example;Initial Catalog=membersystem;Integrated Security=False;User ID=<db-user>;Password=<db-password>;Connect Timeout=60;Encrypt=False;TrustServerCertificate=False";
+        private static string sqlString = System.Configuration.ConfigurationManager.ConnectionStrings["membersystem"].ConnectionString;
         private readonly SqlConnection _sqlConnection;
 
         /// <summary>
