@@ -18,7 +18,7 @@ namespace Membersystem
     {
         private static readonly MemberController _memberController = new MemberController();
 
-        protected void Page_PreRender(object sender, EventArgs e)
+        protected void Page_Init(object sender, EventArgs e)
         {
             var loggedInType = (string) Session["MemberType"];
             if (loggedInType != "Bestyrelse")
@@ -36,6 +36,12 @@ namespace Membersystem
             //Get input from textboxes
             var email = Email.Text;
             var member = _memberController.GetMemberObject(email);
+            if (member == null)
+            {
+                errorlabel.Text = "Bruger er ikke fundet i databasen";
+                errorlabel.Visible = true;
+                return;
+            }
 
             var price = Price.Text;
             if (price == "")
@@ -160,28 +166,33 @@ namespace Membersystem
         {
             try
             {
-                var msg = new MailMessage("admin@friendsclub.example", email);
-                var client = new SmtpClient
+                using (var msg = new MailMessage("admin@friendsclub.example", email))
+                using (var client = new SmtpClient
                 {
                     DeliveryMethod = SmtpDeliveryMethod.Network
-                };
-                var file = new Attachment(filePath);
-                msg.Attachments.Add(file);
-                msg.Subject = "K19s Venner - Faktura";
-                msg.Body = "Kære medlem" + Environment.NewLine + Environment.NewLine +
-                           "Din faktura er vedhæftet" + Environment.NewLine + Environment.NewLine +
-                           "Med venlig hilsen" + Environment.NewLine +
-                           "K19s Venner";
-                client.Send(msg);
-                file.Dispose();
-                DeleteFile(filePath);
-                Email.Text = "";
-                Price.Text = "";
-                Response.Write("Fakturaen blev sendt!");
+                })
+                {
+                    var file = new Attachment(filePath);
+                    msg.Attachments.Add(file);
+                    msg.Subject = "K19s Venner - Faktura";
+                    msg.Body = "Kære medlem" + Environment.NewLine + Environment.NewLine +
+                               "Din faktura er vedhæftet" + Environment.NewLine + Environment.NewLine +
+                               "Med venlig hilsen" + Environment.NewLine +
+                               "K19s Venner";
+                    client.Send(msg);
+                    file.Dispose();
+                    Email.Text = "";
+                    Price.Text = "";
+                    Response.Write("Fakturaen blev sendt!");
+                }
             }
             catch (Exception ex)
             {
                 Response.Write(ex.Message);
+            }
+            finally
+            {
+                DeleteFile(filePath);
             }
         }
 

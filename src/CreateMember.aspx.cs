@@ -15,7 +15,7 @@ namespace Membersystem
     {
         private static readonly MemberController _memberController = new MemberController();
 
-        protected void Page_PreRender(object sender, EventArgs e)
+        protected void Page_Init(object sender, EventArgs e)
         {
             var loggedInType = (string) Session["MemberType"];
             if (loggedInType != "Bestyrelse")
@@ -126,7 +126,7 @@ namespace Membersystem
                         ITextExtractionStrategy strategy = new SimpleTextExtractionStrategy();
                         var currentText = PdfTextExtractor.GetTextFromPage(pdfReader, page, strategy);
                         currentText = Encoding.UTF8.GetString(
-                            Encoding.Convert(Encoding.Default, Encoding.UTF8, Encoding.Default.GetBytes(currentText)));
+                            Encoding.Convert(Encoding.Unicode, Encoding.UTF8, Encoding.Unicode.GetBytes(currentText)));
                             sb.Append(currentText);
                         }
                         pdfReader.Close();
@@ -136,18 +136,20 @@ namespace Membersystem
                     var attachment = new Attachment(logoPath);
                     attachment.ContentId = "Logo.png";
 
-                var msg = new MailMessage("admin@friendsclub.example", email);
-                var client = new SmtpClient
+                using (var msg = new MailMessage("admin@friendsclub.example", email))
+                using (var client = new SmtpClient
                     {
                         DeliveryMethod = SmtpDeliveryMethod.Network
-                    };
-                msg.Subject = "K19s Venner - Velkommen";
-                msg.IsBodyHtml = true;
-                msg.Body = $"<img src=\"cid:Logo.png\" /><br />{sb}";
-                msg.Attachments.Add(attachment);
-                client.Send(msg);
-                Response.Write("Info er sendt til brugeren");
-                attachment.Dispose();
+                    })
+                {
+                    msg.Subject = "K19s Venner - Velkommen";
+                    msg.IsBodyHtml = true;
+                    msg.Body = $"<img src=\"cid:Logo.png\" /><br />{sb}";
+                    msg.Attachments.Add(attachment);
+                    client.Send(msg);
+                    Response.Write("Info er sendt til brugeren");
+                    attachment.Dispose();
+                }
             }
         catch (Exception ex)
             {

@@ -11,10 +11,12 @@ namespace Membersystem
     public class DAO
     {
         private static string sqlString = System.Configuration.ConfigurationManager.ConnectionStrings["membersystem"].ConnectionString;
-        private readonly SqlConnection _sqlConnection;
+        [ThreadStatic] private static SqlConnection _threadConnection;
+        private SqlConnection _sqlConnection => _threadConnection ?? (_threadConnection = new SqlConnection(sqlString));
 
         /// <summary>
-        /// One DAO and one SqlConnection are shared by every caller. Each method opens the
+        /// One DAO is shared by every caller, and each thread has its own SqlConnection, so that
+        /// requests running at the same time never use the same connection. Each method opens the
         /// connection and closes it in its finally block, so the connection is only open for the
         /// length of one call. Opening a SqlConnection that is already open throws
         /// InvalidOperationException, so a method must never call another DAO method while its own
@@ -24,7 +26,6 @@ namespace Membersystem
 
         private DAO()
         {
-            _sqlConnection = new SqlConnection(sqlString);
         }
 
         public static DAO Instance
@@ -310,7 +311,7 @@ namespace Membersystem
         public string EditMember(string id, Member member)
         {
             // This lookup must run before the Open further down. GetCity opens and closes the same
-            // shared connection, and opening it twice would throw. int.Parse throws
+            // connection, and opening it twice would throw. int.Parse throws
             // FormatException on a non-numeric ZipCode, and that is not caught here. An unknown
             // zip code returns "City not found", which is then stored as the city. member.City is
             // ignored, and ApprovedBy is left unchanged.
@@ -340,9 +341,8 @@ namespace Membersystem
                 // exception.
                 param = new SqlParameter("@id", id);
                 edit.Parameters.Add(param);
-                // A null Position here counts as a parameter that was not supplied, unlike in
-                // AddMember, which has a separate null branch.
-                param = new SqlParameter("@Role", member.Position);
+                // A null Position is bound as DBNull, so Role is stored as null, as AddMember does.
+                param = new SqlParameter("@Role", (object) member.Position ?? DBNull.Value);
                 edit.Parameters.Add(param);
                 _sqlConnection.Open();
                 edit.ExecuteNonQuery();
@@ -364,7 +364,7 @@ namespace Membersystem
             try
             {
                 string arhive;
-                // Reads the current type before this method opens the shared connection, because
+                // Reads the current type before this method opens the connection, because
                 // GetMemberType opens and closes it too. For an unknown email the "User not found"
                 // value differs from 'Arkiveret', so the 'Arkiveret' update runs, matches no row,
                 // and the method returns "user not found".

@@ -61,5 +61,22 @@ namespace Membersystem.Tests
 
             AssertStored(SendInvoice(email, ""), email, 150);
         }
+
+        [Fact]
+        public void UnknownEmailsAndOthersThanTheBoardGetNoInvoice()
+        {
+            var email = AddMember("Mette Medlem");
+            var invoices = Scalar("SELECT COUNT(*) FROM Invoice");
+            var board = new Browser().SignIn(BoardMember).Get("CreateInvoice.aspx");
+            var member = new Browser().SignIn(email);
+            member.Url = board.Url;
+            member.Page = board.Page;
+
+            Assert.Equal("/Default.aspx", member.Post("Email", email, "Price", "100", "Submit", "Send faktura").Url);
+            board.Post("Email", NewEmail(), "Price", "100", "Submit", "Send faktura");
+
+            Assert.Contains("<span id=\"errorlabel\">Bruger er ikke fundet i databasen</span>", board.Page);
+            Assert.Equal(invoices, Scalar("SELECT COUNT(*) FROM Invoice"));
+        }
     }
 }

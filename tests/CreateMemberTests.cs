@@ -58,8 +58,14 @@ namespace Membersystem.Tests
             Submit(browser, "Bente Igen", BoardMember, "8000", "Aarhus C", "Medlem", "");
             Assert.Contains("<span id=\"errorlabel\">E-mail er allerede brugt</span>", browser.Page);
 
+            var member = new Browser().SignIn(AddMember("Mie Medlem"));
             Assert.Equal("/Default.aspx", new Browser().Get("CreateMember.aspx").Url);
-            Assert.Equal("/Default.aspx", new Browser().SignIn(AddMember("Mie Medlem")).Get("CreateMember.aspx").Url);
+            Assert.Equal("/Default.aspx", member.Get("CreateMember.aspx").Url);
+            browser.Get("CreateMember.aspx");
+            member.Url = browser.Url;
+            member.Page = browser.Page;
+            Assert.Equal("/Default.aspx", Submit(member, "Mads Medlem", email, "8000", "Aarhus C", "Medlem", "").Url);
+            Assert.Equal("User not found", Members.GetMemberType(email));
             Assert.Equal("/Default.aspx", browser.Get("CreateMember.aspx").Post("Cancel", "Annuller").Url);
         }
     }

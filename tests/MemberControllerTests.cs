@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Threading.Tasks;
 using Xunit;
 using static Membersystem.Tests.Site;
 
@@ -15,6 +16,7 @@ namespace Membersystem.Tests
             var member = Members.GetMemberObject(email);
 
             Assert.Equal("Lene Opslag", Members.GetMemberObject(member.Id).Name);
+            Parallel.For(0, 20, i => Assert.Equal("Medlem", Members.GetMemberType(email)));
             Assert.Equal("Vej 1", Members.GetMember(email)["Address"]);
             Assert.Equal("Medlem", Members.GetMemberType(email));
             Assert.Equal("User not found", Members.GetMemberType(NewEmail()));
@@ -30,12 +32,13 @@ namespace Membersystem.Tests
             var id = Members.GetMemberObject(email).Id.ToString();
 
             Assert.Equal("accepted", Members.EditProfile(id, "Erik Ny", email, "1991-02-03", "11223344", "Ny Vej 2",
-                "forkert by", "9000", "Medlem", ""));
+                "forkert by", "9000", "Medlem", null));
 
             var member = Members.GetMemberObject(email);
             Assert.Equal(new[] {"Erik Ny", "Ny Vej 2", "Aalborg", "9000", "11223344"},
                 new[] {member.Name, member.Address, member.City, member.ZipCode, member.Phone});
             Assert.Equal(new DateTime(1991, 2, 3), member.Birthday);
+            Assert.Equal(DBNull.Value, Scalar("SELECT Role FROM Member WHERE Id = @p0", member.Id));
         }
 
         [Fact]
@@ -152,9 +155,9 @@ namespace Membersystem.Tests
             var email = AddMember("Fie Fejl");
             var id = Members.GetMemberObject(email).Id.ToString();
 
-            var result = Members.EditProfile(id, "Fie Fejl", email, "1990-05-01", "1", "Vej", "By", "8000", "Medlem", null);
+            var result = Members.EditProfile(id + "x", "Fie Fejl", email, "1990-05-01", "1", "Vej", "By", "8000", "Medlem", "");
 
-            Assert.Contains("@Role", result);
+            Assert.NotEqual("accepted", result);
             Assert.Contains(result, File.ReadAllText(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "App_Data", "ErrorLog.txt")));
         }
     }

@@ -80,8 +80,8 @@ namespace Membersystem.Tests
         private readonly HttpClient _client = new HttpClient(new HttpClientHandler {CookieContainer = new CookieContainer()})
             {BaseAddress = new Uri("http://127.0.0.1:8080/")};
 
-        public string Url { get; private set; }
-        public string Page { get; private set; }
+        public string Url { get; set; }
+        public string Page { get; set; }
 
         public Browser Get(string path)
         {
