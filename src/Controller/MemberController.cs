@@ -15,53 +15,53 @@ namespace Membersystem.Controller
         {
             try
             {
-                var valititmeMember = true;
+                var validMember = true;
                 var errorMessage = "";
 
                 if (string.IsNullOrWhiteSpace(name))
                 {
                     errorMessage += "Navn må ikke være tomt<br />";
-                    valititmeMember = false;
+                    validMember = false;
                 }
                 if (string.IsNullOrWhiteSpace(email))
                 {
                     errorMessage += "E-mail må ikke være tomt<br />";
-                    valititmeMember = false;
+                    validMember = false;
                 }
                 else if (!IsValidEmail(email))
                 {
                     errorMessage += "E-mail er ikke godkendt<br />";
-                    valititmeMember = false;
+                    validMember = false;
                 }
                 if (string.IsNullOrWhiteSpace(birthday))
                 {
                     errorMessage += "Fødselsdag må ikke være tomt<br />";
-                    valititmeMember = false;
+                    validMember = false;
                 }
                 if (string.IsNullOrWhiteSpace(phone))
                 {
                     errorMessage += "Telefon må ikke være tomt<br />";
-                    valititmeMember = false;
+                    validMember = false;
                 }
                 if (string.IsNullOrWhiteSpace(address))
                 {
                     errorMessage += "Adresse må ikke være tomt<br />";
-                    valititmeMember = false;
+                    validMember = false;
                 }
                 if (string.IsNullOrWhiteSpace(city))
                 {
                     errorMessage += "By må ikke være tomt<br />";
-                    valititmeMember = false;
+                    validMember = false;
                 }
                 if (string.IsNullOrWhiteSpace(zipCode))
                 {
                     errorMessage += "Postnummer må ikke være tomt<br />";
-                    valititmeMember = false;
+                    validMember = false;
                 }
                 else if (zipCode.Length != 4)
                 {
                     errorMessage += "Postnummer skal have 4 tal<br />";
-                    valititmeMember = false;
+                    validMember = false;
                 }
                 else
                 {
@@ -69,21 +69,21 @@ namespace Membersystem.Controller
                     if (!int.TryParse(zipCode, out number))
                     {
                         errorMessage += "Postnummer skal kun indeholde nummer<br />";
-                        valititmeMember = false;
+                        validMember = false;
                     }
                 }
                 if (string.IsNullOrWhiteSpace(memberType))
                 {
                     errorMessage += "Medlems type må ikke være tomt<br />";
-                    valititmeMember = false;
+                    validMember = false;
                 }
                 if (string.IsNullOrWhiteSpace(approvedBy))
                 {
                     errorMessage += "Godkendt af må ikke være tomt<br />";
-                    valititmeMember = false;
+                    validMember = false;
                 }
 
-                if (valititmeMember)
+                if (validMember)
                 {
                     var dateConv = Convert.ToDateTime(birthday);
 
@@ -195,58 +195,58 @@ namespace Membersystem.Controller
         {
             try
             {
-                var valititmeMember = true;
+                var validMember = true;
                 var errorMessage = "";
 
                 if (string.IsNullOrWhiteSpace(id))
                 {
                     errorMessage += "Id må ikke være tomt<br />";
-                    valititmeMember = false;
+                    validMember = false;
                 }
                 if (string.IsNullOrWhiteSpace(iName))
                 {
                     errorMessage += "Navn må ikke være tomt<br />";
-                    valititmeMember = false;
+                    validMember = false;
                 }
                 if (string.IsNullOrWhiteSpace(iEmail))
                 {
                     errorMessage += "E-mail må ikke være tomt<br />";
-                    valititmeMember = false;
+                    validMember = false;
                 }
                 else if (!IsValidEmail(iEmail))
                 {
                     errorMessage += "E-mail er ikke godkendt<br />";
-                    valititmeMember = false;
+                    validMember = false;
                 }
                 if (string.IsNullOrWhiteSpace(iBirthday))
                 {
                     errorMessage += "Fødselsdag må ikke være tomt<br />";
-                    valititmeMember = false;
+                    validMember = false;
                 }
                 if (string.IsNullOrWhiteSpace(iPhone))
                 {
                     errorMessage += "Telefon må ikke være tomt<br />";
-                    valititmeMember = false;
+                    validMember = false;
                 }
                 if (string.IsNullOrWhiteSpace(iAddress))
                 {
                     errorMessage += "Adresse må ikke være tomt<br />";
-                    valititmeMember = false;
+                    validMember = false;
                 }
                 if (string.IsNullOrWhiteSpace(iCity))
                 {
                     errorMessage += "By må ikke være tomt<br />";
-                    valititmeMember = false;
+                    validMember = false;
                 }
                 if (string.IsNullOrWhiteSpace(iZipCode))
                 {
                     errorMessage += "Postnummer må ikke være tomt<br />";
-                    valititmeMember = false;
+                    validMember = false;
                 }
                 else if (iZipCode.Length != 4)
                 {
                     errorMessage += "Postnummer skal have 4 tal<br />";
-                    valititmeMember = false;
+                    validMember = false;
                 }
                 else
                 {
@@ -254,16 +254,16 @@ namespace Membersystem.Controller
                     if (!int.TryParse(iZipCode, out number))
                     {
                         errorMessage += "Postnummer skal kun indeholde nummer<br />";
-                        valititmeMember = false;
+                        validMember = false;
                     }
                 }
                 if (string.IsNullOrWhiteSpace(iMemberType))
                 {
                     errorMessage += "Medlemstype må ikke være tomt<br />";
-                    valititmeMember = false;
+                    validMember = false;
                 }
 
-                if (valititmeMember)
+                if (validMember)
                 {
                     var member = new Member(iName, iEmail, DateTime.Parse(iBirthday), iPhone, iAddress, iCity, iZipCode,
                         iMemberType)
@@ -285,21 +285,21 @@ namespace Membersystem.Controller
         {
             try
             {
-                var valititmeMember = true;
+                var validMember = true;
                 var errorMessage = "";
 
                 if (string.IsNullOrWhiteSpace(email))
                 {
                     errorMessage += "Email må ikke være tomt<br />";
-                    valititmeMember = false;
+                    validMember = false;
                 }
                 if (!IsValidEmail(email))
                 {
                     errorMessage += "Email er ikke godkendt<br />";
-                    valititmeMember = false;
+                    validMember = false;
                 }
 
-                if (valititmeMember)
+                if (validMember)
                 {
                     var result = _dao.ArchiveUser(email);
                     if (result.Equals("accepted"))
