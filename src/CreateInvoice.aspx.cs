@@ -1,6 +1,5 @@
 using System;
 using System.IO;
-using System.Net;
 using System.Net.Mail;
 using System.Web;
 using System.Web.UI;
@@ -95,18 +94,18 @@ namespace Membersystem
                     info3.Alignment = Element.ALIGN_RIGHT;
                     info4.Alignment = Element.ALIGN_RIGHT;
 
-                    var hel = new Paragraph(new Chunk(new LineSeparator(0, 100, BaseColor.White, Element.ALIGN_LEFT, 1f)));
+                    var separator = new Paragraph(new Chunk(new LineSeparator(0, 100, BaseColor.White, Element.ALIGN_LEFT, 1f)));
 
                     var para1 = new Paragraph("Faktura nummer: " + invoiceId);
                     var para2 = new Paragraph("Dato: " + DateTime.Today.ToShortDateString());
                     var para3 = new Paragraph("Bank: " + invoiceInfo["BankName"].TrimEnd());
                     var para4 = new Paragraph("Reg. nr: " + invoiceInfo["RegNr"].TrimEnd());
-                    var para115 = new Paragraph("Konto nr: " + invoiceInfo["KontoNr"].TrimEnd());
+                    var para12 = new Paragraph("Konto nr: " + invoiceInfo["KontoNr"].TrimEnd());
                     para2.Alignment = Element.ALIGN_RIGHT;
                     para1.Alignment = Element.ALIGN_RIGHT;
                     para3.Alignment = Element.ALIGN_RIGHT;
                     para4.Alignment = Element.ALIGN_RIGHT;
-                    para115.Alignment = Element.ALIGN_RIGHT;
+                    para12.Alignment = Element.ALIGN_RIGHT;
 
                     var para11 = new Paragraph("Faktura");
                     para11.Font.Size = 25;
@@ -115,13 +114,13 @@ namespace Membersystem
                         "<br/><table border='1'><tr><td width=\"80%\" style=\"text-align:center\"><b>Betegnelse</b></td><td width=\"20%\" style=\"text-align:center\"><b>Beløb</b></td></tr><tr><td width=\"80%\" style=\"padding-left:10px;padding-bottom:5px\">Medlemsskab</td><td width=\"20%\" style=\"text-align:right\">" +
                         price + "</td></tr></table><br/>";
 
-                    TextReader hello = new StringReader(html);
+                    TextReader htmlReader = new StringReader(html);
 
                     var html2 =
                         "<br/><table border='0'><tr><td width=\"80%\" style=\"text-align:right\"><b>Total DKK</b></td><td width=\"20%\" style=\"text-align:right\">" +
                         price + "</td></tr></table><br/>";
 
-                    TextReader hello2 = new StringReader(html2);
+                    TextReader htmlReader2 = new StringReader(html2);
 
                     var info = new Paragraph(invoiceInfo["Message"].TrimEnd());
 
@@ -137,15 +136,15 @@ namespace Membersystem
                     document.Add(info2);
                     document.Add(info3);
                     document.Add(info4);
-                    document.Add(hel);
+                    document.Add(separator);
                     document.Add(para1);
                     document.Add(para2);
                     document.Add(para3);
                     document.Add(para4);
-                    document.Add(para115);
+                    document.Add(para12);
                     document.Add(para11);
-                    htmlparser.Parse(hello);
-                    htmlparser.Parse(hello2);
+                    htmlparser.Parse(htmlReader);
+                    htmlparser.Parse(htmlReader2);
                     document.Add(info);
                     htmlparser.Close();
                     document.Close();

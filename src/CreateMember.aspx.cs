@@ -1,6 +1,5 @@
 using System;
 using System.IO;
-using System.Net;
 using System.Net.Mail;
 using System.Text;
 using System.Web.UI.HtmlControls;
@@ -36,7 +35,7 @@ namespace Membersystem
             var phone = Phone.Text;
             var zipCode = ZipCode.Text;
             var address = Address.Text;
-            var Cityh = City2.Text;
+            var city = City2.Text;
             var membertype = MemberType.SelectedItem.Text;
             string position = null;
             var approvedBy = (string) Session["Email"];
@@ -46,7 +45,7 @@ namespace Membersystem
             }
             try
             {
-                var stringResult = _memberController.AddMember(name, email, birthday, phone, address, Cityh, zipCode,
+                var stringResult = _memberController.AddMember(name, email, birthday, phone, address, city, zipCode,
                     membertype, approvedBy, position);
                 if (stringResult.Equals("approved"))
                 {
@@ -97,15 +96,15 @@ namespace Membersystem
 
             if (ZipCode.Text.Length == 4)
             {
-                var test = ZipCode_OnTextChanged(ZipCode.Text);
-                if (test == "City not found")
+                var city = ZipCode_OnTextChanged(ZipCode.Text);
+                if (city == "City not found")
                 {
                     City.Text = "By ikke fundet";
                 }
                 else
                 {
-                    City.Text = test;
-                    City2.Text = test;
+                    City.Text = city;
+                    City2.Text = city;
                 }
             }
         }
