@@ -273,11 +273,11 @@ namespace Membersystem
             try
             {
                 _sqlConnection.Open();
-                string loginEmail = "SELECT * FROM Member WHERE Id = @Id";
-                SqlCommand selectEmails = new SqlCommand(loginEmail, _sqlConnection);
+                string getMemberSQL = "SELECT * FROM Member WHERE Id = @Id";
+                SqlCommand select = new SqlCommand(getMemberSQL, _sqlConnection);
                 SqlParameter param = new SqlParameter("@Id", memberId);
-                selectEmails.Parameters.Add(param);
-                SqlDataReader reader = selectEmails.ExecuteReader();
+                select.Parameters.Add(param);
+                SqlDataReader reader = select.ExecuteReader();
                 // Only the first row is used. An unknown Id returns null.
                 while (reader.Read())
                 {
@@ -363,7 +363,7 @@ namespace Membersystem
         {
             try
             {
-                string arhive;
+                string archiveSQL;
                 // Reads the current type before this method opens the connection, because
                 // GetMemberType opens and closes it too. For an unknown email the "User not found"
                 // value differs from 'Arkiveret', so the 'Arkiveret' update runs, matches no row,
@@ -374,20 +374,19 @@ namespace Membersystem
                 // restored therefore ends up as 'Medlem'.
                 if (memberType != "Arkiveret")
                 {
-                    arhive = "UPDATE Member SET MemberType = 'Arkiveret' WHERE Email = @Email";
+                    archiveSQL = "UPDATE Member SET MemberType = 'Arkiveret' WHERE Email = @Email";
                 }
                 else
                 {
-                    arhive = "UPDATE Member SET MemberType = 'Medlem' WHERE Email = @Email";
+                    archiveSQL = "UPDATE Member SET MemberType = 'Medlem' WHERE Email = @Email";
                 }
-                SqlCommand arkiver = new SqlCommand(arhive, _sqlConnection);
+                SqlCommand arkiver = new SqlCommand(archiveSQL, _sqlConnection);
                 SqlParameter param = new SqlParameter("@Email", email);
                 arkiver.Parameters.Add(param);
                 _sqlConnection.Open();
-                // This count is the number of rows updated, not an id. Zero means no member has
-                // this email.
-                int id = arkiver.ExecuteNonQuery();
-                if (id > 0)
+                // Zero rows updated means no member has this email.
+                int updated = arkiver.ExecuteNonQuery();
+                if (updated > 0)
                 {
                     return "accepted";
                 }
@@ -457,8 +456,8 @@ namespace Membersystem
                 _sqlConnection.Open();
                 // Members waiting for approval carry the type 'Deaktiveret'. AcceptUser moves them
                 // to 'Medlem', and DeclineUser deletes them.
-                string loginEmail = "SELECT * FROM Member WHERE MemberType = 'Deaktiveret'";
-                SqlCommand selectMembers = new SqlCommand(loginEmail, _sqlConnection);
+                string getMembersSQL = "SELECT * FROM Member WHERE MemberType = 'Deaktiveret'";
+                SqlCommand selectMembers = new SqlCommand(getMembersSQL, _sqlConnection);
                 SqlDataReader reader = selectMembers.ExecuteReader();
                 while (reader.Read())
                 {
@@ -497,14 +496,14 @@ namespace Membersystem
                 // Approval sets the type and records who approved in a single statement, so the
                 // two always change together.
                 string acceptSQL = "UPDATE Member SET MemberType = 'Medlem', approvedBy = @Email WHERE Id = @Id";
-                SqlCommand select = new SqlCommand(acceptSQL, _sqlConnection);
+                SqlCommand update = new SqlCommand(acceptSQL, _sqlConnection);
                 SqlParameter param = new SqlParameter("@Email", approvedByEmail);
-                select.Parameters.Add(param);
+                update.Parameters.Add(param);
                 param = new SqlParameter("@Id", userId);
-                select.Parameters.Add(param);
+                update.Parameters.Add(param);
                 
                 _sqlConnection.Open();
-                int updated = select.ExecuteNonQuery();
+                int updated = update.ExecuteNonQuery();
                 if(updated > 0)
                 {
                     return "accepted";
@@ -529,12 +528,12 @@ namespace Membersystem
                 // Declining removes the member row permanently, unlike ArchiveUser, which only
                 // changes the type.
                 string declineSQL = "DELETE FROM Member WHERE Id = @Id";
-                SqlCommand select = new SqlCommand(declineSQL, _sqlConnection);
+                SqlCommand delete = new SqlCommand(declineSQL, _sqlConnection);
                 SqlParameter param = new SqlParameter("@Id", userId);
-                select.Parameters.Add(param);
+                delete.Parameters.Add(param);
 
                 _sqlConnection.Open();
-                int updated = select.ExecuteNonQuery();
+                int updated = delete.ExecuteNonQuery();
                 if (updated > 0)
                 {
                     return "accepted";
@@ -925,9 +924,9 @@ namespace Membersystem
         {
             try
             {
-                string updatePaidSQL =
+                string updateInfoSQL =
                     "UPDATE InvoiceInfo SET RegNr = @regNr, KontoNr = @kontoNr, Address = @address, ZipCode = @zipCode, City = @city, Phone = @phone, BankName = @bankName, Message = @message WHERE Id = 0";
-                SqlCommand update = new SqlCommand(updatePaidSQL, _sqlConnection);
+                SqlCommand update = new SqlCommand(updateInfoSQL, _sqlConnection);
                 SqlParameter param = new SqlParameter("@regNr", regNr);
                 update.Parameters.Add(param);
                 param = new SqlParameter("@kontoNr", kontoNr);
@@ -1007,11 +1006,11 @@ namespace Membersystem
             {
                 _sqlConnection.Open();
                 // This deletes every verification code in the table, not only expired ones.
-                string updatePaidSQL = "DELETE FROM VerificationCode";
-                SqlCommand update = new SqlCommand(updatePaidSQL, _sqlConnection);
+                string deleteCodesSQL = "DELETE FROM VerificationCode";
+                SqlCommand delete = new SqlCommand(deleteCodesSQL, _sqlConnection);
                 // ExecuteReader runs the DELETE. No rows come back, and the reader ends when the
                 // connection closes.
-                SqlDataReader reader = update.ExecuteReader();
+                SqlDataReader reader = delete.ExecuteReader();
             }
             catch (SqlException ex)
             {
