@@ -124,8 +124,6 @@ namespace Membersystem
                     {
                         ITextExtractionStrategy strategy = new SimpleTextExtractionStrategy();
                         var currentText = PdfTextExtractor.GetTextFromPage(pdfReader, page, strategy);
-                        currentText = Encoding.UTF8.GetString(
-                            Encoding.Convert(Encoding.Unicode, Encoding.UTF8, Encoding.Unicode.GetBytes(currentText)));
                             sb.Append(currentText);
                         }
                         pdfReader.Close();
